@@ -27,7 +27,7 @@ namespace BelnoBex.Model
         /// </summary>
         /// <param name="obj">The object.</param>
         /// <param name="sdHandler">The sd handler.</param>
-        public static void ResetPrintSpooler(ViewModel.MainWindowVM obj, StateDataHandler sdHandler)
+        public static void ResetPrintSpooler(ViewModel.MainWindowVM obj, BelnoBex.Utils.StateDataHandler sdHandler)
         {
             try
             {

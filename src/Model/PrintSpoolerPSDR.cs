@@ -26,7 +26,7 @@ namespace BelnoBex.Model
     {
         private static LogWriter LogWrite = new LogWriter();
 
-        public static void ResetPrintSpooler(ViewModel.MainWindowVM obj, StateDataHandler sdHandler)
+        public static void ResetPrintSpooler(ViewModel.MainWindowVM obj, BelnoBex.Utils.StateDataHandler sdHandler)
         {
             try
             {

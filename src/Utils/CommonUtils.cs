@@ -1,7 +1,5 @@
 using HP.SupportFramework.Common.Utilities;
 using HP.SupportFramework.Localization;
-using HP.SupportFramework.MessageHandler;
-using HP.SupportFramework.ServiceInterface;
 using System;
 using System.IO;
 using System.Linq;
@@ -14,8 +12,6 @@ using BelnoBex.View;
 using BelnoBex.View.Controls;
 using System.Windows;
 using BelnoBex.View.Overlays;
-using HP.OCF.Common.Interfaces;
-using HP.SupportFramework.ServiceHostInterface;
 using HP.OCF.Common.Factory;
 using BelnoBex.Model;
 using BelnoBex.ViewModel;

@@ -2,8 +2,6 @@ using System.Security;
 using System.Security.Permissions;
 using System.Threading;
 using HP.OCF.StateData;
-using HP.SupportFramework.MessageHandler;
-using HP.SupportFramework.AppProperties;
 using HP.SupportFramework.Common.Utilities;
 using Microsoft.Win32;
 

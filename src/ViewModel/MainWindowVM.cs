@@ -1,6 +1,6 @@
-using IXVEVO.SupportFramework.Common.Utilities;
-using IXVEVO.SupportFramework.UI.Navigation;
-using IXVEVO.SupportFramework.UI.ViewModel;
+using HP.SupportFramework.Common.Utilities;
+using HP.SupportFramework.UI.Navigation;
+using HP.SupportFramework.UI.ViewModel;
 using BelnoBex.Model;
 using BelnoBex.Utils;
 using BelnoBex.View;
@@ -488,12 +488,12 @@ namespace BelnoBex.ViewModel
             var locale = CommonUtils.CurrentLocale.Split('-');
             var language = locale[0];
             var country = locale[1];
-            StateDataHelper.StateDataHandlerObject = new StateDataHandler(sessionId: CommandLineParser.SessionId, isStateDataEnabled: CommandLineParser.IsStateDataEnabled, IsVerboseMode: CommandLineParser.IsVerboseMode, source: CommandLineParser.Source, country: country, language: language, tempversion: CommonUtils.AppVersion, context: CommandLineParser.Context);
+            StateDataHelper.StateDataHandlerObject = new StateDataHandler(SessionId: CommandLineParser.SessionId, EnableStateData: CommandLineParser.IsStateDataEnabled, VerboseMode: CommandLineParser.IsVerboseMode, Source: CommandLineParser.Source, CountryCode: country, LanguageCode: language, Version: CommonUtils.AppVersion, Context: CommandLineParser.Context);
             // In silent mode with a non-blank session id, the user must accept the agreement
             // dialog. Declining records Cancel and exits before any reset.
             if (CommandLineParser.IsSilentMode && (!string.IsNullOrEmpty(CommandLineParser.SessionId) && !string.IsNullOrWhiteSpace(CommandLineParser.SessionId)) && !StateDataHelper.StateDataHandlerObject.ShowAgreementDialog(HCSettings.getResourceTranslation("PTU_Title")))
             {
-                RegisterLastRun(IXVEVO.OCF.StateData.StateData_StatusResult.Cancel);
+                RegisterLastRun(HP.OCF.StateData.StateData_StatusResult.Cancel);
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage("Security dialog cancelled by the user. ");
@@ -501,7 +501,7 @@ namespace BelnoBex.ViewModel
                 }
                 System.Environment.Exit(0);
             }
-            StateDataHelper.StateDataHandlerObject.AddAction(0, HCSettings.getResourceTranslation("TaskName1"), IXVEVO.OCF.StateData.StateData_ActionType.other, null);
+            StateDataHelper.StateDataHandlerObject.AddAction(0, HCSettings.getResourceTranslation("TaskName1"), HP.OCF.StateData.StateData_ActionType.other, null);
             StateDataHelper.StateDataHandlerObject.PostInitialStateData();
             bool hadJobs = false;
             if (PrintSpoolerPSDR.GetPrintJobsCount() > 0)
@@ -533,14 +533,14 @@ namespace BelnoBex.ViewModel
             // An empty error detail means success. Any text read from the log marks the run as
             // Failed.
             ErrorDetail = HPPTUXMLLogging.ReadXML(_executionTimes,StateDataHelper.StateDataHandlerObject);
-            IXVEVO.OCF.StateData.StateData_StatusResult resultId;
+            HP.OCF.StateData.StateData_StatusResult resultId;
             if (ErrorDetail.Equals(string.Empty))
             {
-                resultId = IXVEVO.OCF.StateData.StateData_StatusResult.Success;
+                resultId = HP.OCF.StateData.StateData_StatusResult.Success;
             }
             else
             {
-                resultId = IXVEVO.OCF.StateData.StateData_StatusResult.Failed;
+                resultId = HP.OCF.StateData.StateData_StatusResult.Failed;
             }
             // The last run is recorded before the state data is posted, so the registry holds the
             // result even when posting fails.
@@ -548,7 +548,7 @@ namespace BelnoBex.ViewModel
 
             if (CommandLineParser.IsStateDataEnabled)
             {
-                StateDataHelper.StateDataHandlerObject?.PostCustomMessages((int)IXVEVO.OCF.StateData.StateData_ErrorValue.GENERAL_SUCCESS_RESULT);
+                StateDataHelper.StateDataHandlerObject?.PostCustomMessages((int)HP.OCF.StateData.StateData_ErrorValue.GENERAL_SUCCESS_RESULT);
                 StateDataHelper.StateDataHandlerObject?.PostOverallStatusResult(resultId, HCSettings.getResourceTranslation("Completed"), 100);
             }            
 
@@ -573,12 +573,12 @@ namespace BelnoBex.ViewModel
         /// <summary>
         /// Register last run data to the registry
         /// </summary>
-        private void RegisterLastRun(IXVEVO.OCF.StateData.StateData_StatusResult resultId)
+        private void RegisterLastRun(HP.OCF.StateData.StateData_StatusResult resultId)
         {
             try
             {
                 // this is really a 32-bit path, check to see if we are 64-bit
-                String hpsfFolder = IXVEVO.SupportFramework.Common.Utilities.HPSACommon.Set64BitPath() + CommonUtils.GetHPPath();
+                String hpsfFolder = HP.SupportFramework.Common.Utilities.HPSACommon.Set64BitPath() + CommonUtils.GetHPPath();
 
                 // Folder search path. 
                 String astrRegPath = @"SOFTWARE\" + hpsfFolder + "\\HPActiveSupport\\Resources\\BelnoBex";
@@ -599,8 +599,8 @@ namespace BelnoBex.ViewModel
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in RegisterLastRun(): " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                    HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in RegisterLastRun(): " + ex.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
             }
         }
         internal void HandleNavigationEvent(object sender, EventArgs args)

@@ -1,5 +1,5 @@
-using IXVEVO.SupportFramework.Common.Utilities;
-using IXVEVO.SupportFramework.UI.ViewModel;
+using HP.SupportFramework.Common.Utilities;
+using HP.SupportFramework.UI.ViewModel;
 using BelnoBex.Utils;
 using BelnoBex.Model;
 using System;
@@ -161,12 +161,12 @@ namespace BelnoBex.ViewModel
                     CommonUtils.WindowsFormsHostOverlay.ShowAdsBanner();
                 });
 
-                IXVEVO.SupportFramework.UI.Navigation.Navigator.NavigateToUserControl(new UserControl());
+                HP.SupportFramework.UI.Navigation.Navigator.NavigateToUserControl(new UserControl());
                 CommonUtils.MainVMInstance.IsPrintSpoolerRunning = Visibility.Visible;
                 // ResetPrintSpooler starts its own thread, so this handler returns at once, before
                 // the reset is finished.
                 CommonUtils.MainVMInstance.ResetPrintSpooler();
-                IXVEVO.SupportFramework.UI.Navigation.Navigator.SetOverlayVisibility(false);
+                HP.SupportFramework.UI.Navigation.Navigator.SetOverlayVisibility(false);
                 if (DebugLog.IsDebug)
                     DebugLog.LogDebugMessage("runMatchSerialNumber_RunWorkerCompleted");
             }

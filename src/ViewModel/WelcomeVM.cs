@@ -1,5 +1,5 @@
-using IXVEVO.SupportFramework.Common.Utilities;
-using IXVEVO.SupportFramework.UI.ViewModel;
+using HP.SupportFramework.Common.Utilities;
+using HP.SupportFramework.UI.ViewModel;
 using BelnoBex.Utils;
 using Microsoft.Win32;
 using System;
@@ -121,8 +121,8 @@ namespace BelnoBex.ViewModel
             {
                 System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() =>
                 {
-                    IXVEVO.SupportFramework.UI.Navigation.Navigator.SetOverlayVisibility(false);
-                    IXVEVO.SupportFramework.UI.Navigation.Navigator.NavigateToUserControl(CommonUtils.GetMatchSerialNumberPage());
+                    HP.SupportFramework.UI.Navigation.Navigator.SetOverlayVisibility(false);
+                    HP.SupportFramework.UI.Navigation.Navigator.NavigateToUserControl(CommonUtils.GetMatchSerialNumberPage());
                     if (ChkIsDoNotShowMessageSelected)
                     {
                         // False is written on purpose: it stores "False", which makes
