@@ -20,7 +20,8 @@ namespace BelnoBex.Utils
 
         public static void DeleteXMLLog()
         {
-            File.Delete(xmlLogPath);
+            if (File.Exists(xmlLogPath))
+                File.Delete(xmlLogPath);
         }
 
         public static void CreateXMLLog()
