@@ -84,7 +84,7 @@ namespace BelnoBex.Utils
                 cmdLine = cmdLine.Trim();
 
                 //Work around for callers that add a '/' after the protocol
-                if (cmdLine.Substring(cmdLine.Length - 1) == "/")
+                if (cmdLine.EndsWith("/"))
                     cmdLine = cmdLine.Substring(0, cmdLine.Length - 1);
                     
 

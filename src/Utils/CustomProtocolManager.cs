@@ -56,10 +56,9 @@ namespace BelnoBex.Utils
             }
             catch (Exception ex)
             {
-                // An exception here leaves ParsingError false, so callers cannot tell a thrown
-                // failure from success.
                 if (DebugLog.IsDebug)
                     DebugLog.LogDebugMessage("Exception on CustomProtocolManager() => " + ex.Message);
+                ParsingError = true;
             }
         }
 
@@ -135,11 +134,13 @@ namespace BelnoBex.Utils
 
                 // Writing to HKLM needs elevation; without it the exception is caught and only
                 // logged.
-                var lmKey = Registry.LocalMachine.CreateSubKey(_keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                // The bool is stored through SetValue, which writes it as its string form, not as
-                // a DWORD.
-                lmKey.SetValue("StateDataSupport", true);
-                lmKey.SetValue("StateDataSupportVersion", "1.0.0.0");
+                using (var lmKey = Registry.LocalMachine.CreateSubKey(_keyName, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
+                    // The bool is stored through SetValue, which writes it as its string form, not
+                    // as a DWORD.
+                    lmKey.SetValue("StateDataSupport", true);
+                    lmKey.SetValue("StateDataSupportVersion", "1.0.0.0");
+                }
             }
             catch (Exception ex)
             {
@@ -159,9 +160,11 @@ namespace BelnoBex.Utils
                 // OpenSubKey returns null when the key is absent, so the next line throws and the
                 // catch only logs it; DeleteValue also throws if a value is missing, leaving the
                 // second value in place.
-                RegistryKey lmKey = Registry.LocalMachine.OpenSubKey(_keyName, true);
-                lmKey.DeleteValue("StateDataSupport");
-                lmKey.DeleteValue("StateDataSupportVersion");
+                using (RegistryKey lmKey = Registry.LocalMachine.OpenSubKey(_keyName, true))
+                {
+                    lmKey.DeleteValue("StateDataSupport");
+                    lmKey.DeleteValue("StateDataSupportVersion");
+                }
             }
             catch (Exception ex)
             {
@@ -180,8 +183,11 @@ namespace BelnoBex.Utils
                 string keyName = "SOFTWARE\\" + HPSACommon.Set64BitPath() + CommonUtils.GetHPPath() + "\\HPActiveSupport\\Resources";
                 // Opening with write access also tests that the key exists; a null result means it
                 // is absent, so it is created.
-                if (Registry.LocalMachine.OpenSubKey(keyName, true) == null)
-                    Registry.LocalMachine.CreateSubKey(keyName);
+                using (RegistryKey resourcesKey = Registry.LocalMachine.OpenSubKey(keyName, true))
+                {
+                    if (resourcesKey == null)
+                        Registry.LocalMachine.CreateSubKey(keyName)?.Dispose();
+                }
             }
             catch (Exception ex)
             {
