@@ -153,7 +153,7 @@ namespace BelnoBex.ViewModel
                 OnPropertyChanged("IsOverlayVisible");
 
                 //Disable/Enable WebBrowser Control when an Overlay is show/hide
-                WebBrowserOverlayVisibility = WebBrowserOverlayVisibility;
+                WebBrowserOverlayVisibility = _webBrowserVisibility;
             }
         }
 
@@ -512,9 +512,8 @@ namespace BelnoBex.ViewModel
                 hadJobs = true;
             }
             PrintSpoolerPSDR.ResetPrintSpooler(this, StateDataHelper.StateDataHandlerObject);
-            // This runs on the reset thread, so CurrentDispatcher belongs to that thread, not the
-            // UI thread.
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Normal,
+            // This runs on the reset thread, so the result panels are switched on the UI thread.
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal,
             new Action(
             () =>
             {
@@ -591,11 +590,14 @@ namespace BelnoBex.ViewModel
                     rkLastRun = Registry.LocalMachine.CreateSubKey(astrRegPath);
                 }
 
-                DateTime now = DateTime.Now.ToUniversalTime();
-                // The time is stored as UTC in ISO 8601 form, for example 2024-01-31T13:05:09Z.
-                string lastRunValue = now.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                rkLastRun.SetValue("LastRun", lastRunValue);
-                rkLastRun.SetValue("OverallResult", (int)resultId);
+                using (rkLastRun)
+                {
+                    DateTime now = DateTime.Now.ToUniversalTime();
+                    // The time is stored as UTC in ISO 8601 form, for example 2024-01-31T13:05:09Z.
+                    string lastRunValue = now.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    rkLastRun.SetValue("LastRun", lastRunValue);
+                    rkLastRun.SetValue("OverallResult", (int)resultId);
+                }
             }
             catch (Exception ex)
             {

@@ -134,9 +134,17 @@ namespace BelnoBex.ViewModel
                                     new Task(() => CommonUtils.PrinterDeviceHandler.GetHPPrintersFromARP(), CommonUtils.CancellationToken)
                                 };
                             taskList.ForEach(task => task.Start());
-                            // If either task is cancelled or throws, WaitAll throws here, the
-                            // catch below logs it, and the device stays null.
-                            Task.WaitAll(taskList.ToArray());
+                            // If either task is cancelled or throws, WaitAll throws here; it is
+                            // logged, and the final lookup still uses what the other task found.
+                            try
+                            {
+                                Task.WaitAll(taskList.ToArray());
+                            }
+                            catch (AggregateException ex)
+                            {
+                                if (DebugLog.IsDebug)
+                                    DebugLog.LogDebugMessage("runMatchSerialNumber discovery exception: " + ex.Message);
+                            }
 
                             CommonUtils.CurrentPrinterDevice = CommonUtils.PrinterDeviceHandler.GetPrinterDevice(serialNumber);
                         }

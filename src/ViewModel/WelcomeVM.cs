@@ -44,13 +44,15 @@ namespace BelnoBex.ViewModel
             {
                 // A missing key counts as showing the welcome, and so does a missing value,
                 // because it defaults to "True".
-                RegistryKey hideWelcomeRk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\" + CommonUtils.GetHPPath() + "\\HPSF\\BelnoBex\\", false);
-                if (hideWelcomeRk != null)
+                using (RegistryKey hideWelcomeRk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\" + CommonUtils.GetHPPath() + "\\HPSF\\BelnoBex\\", false))
                 {
-                    object welcome = hideWelcomeRk.GetValue("welcome", "True");
-                    // The stored value means "show the welcome", so the getter inverts it. For
-                    // example, "False" stored gives true, so the welcome is hidden.
-                    return !Convert.ToBoolean(welcome);
+                    if (hideWelcomeRk != null)
+                    {
+                        object welcome = hideWelcomeRk.GetValue("welcome", "True");
+                        // The stored value means "show the welcome", so the getter inverts it. For
+                        // example, "False" stored gives true, so the welcome is hidden.
+                        return !Convert.ToBoolean(welcome);
+                    }
                 }
                 return false;
             }
@@ -64,14 +66,16 @@ namespace BelnoBex.ViewModel
                     if (editRegistry == null)
                         editRegistry = Registry.CurrentUser.CreateSubKey("SOFTWARE\\" + CommonUtils.GetHPPath() + "\\HPSF\\BelnoBex\\");
 
-                    // Writing false stores "False", which the getter reads back as hidden, so a
-                    // setter value does not read back as the same value.
-                    if (value == false)
+                    // The stored value means "show the welcome", so hiding it stores "False".
+                    using (editRegistry)
                     {
-                        editRegistry.SetValue("welcome", "False");
+                        if (value == true)
+                        {
+                            editRegistry.SetValue("welcome", "False");
+                        }
+                        else
+                            editRegistry.SetValue("welcome", "True");
                     }
-                    else
-                        editRegistry.SetValue("welcome", "True");
                 }
                 catch (Exception ex)
                 {
@@ -125,9 +129,7 @@ namespace BelnoBex.ViewModel
                     HP.SupportFramework.UI.Navigation.Navigator.NavigateToUserControl(CommonUtils.GetMatchSerialNumberPage());
                     if (ChkIsDoNotShowMessageSelected)
                     {
-                        // False is written on purpose: it stores "False", which makes
-                        // IsHideWelcome read true from the next start.
-                        IsHideWelcome = false;
+                        IsHideWelcome = true;
                     }
                 });
             }
