@@ -38,10 +38,10 @@ namespace BelnoBex.Model
                 LogWrite.AddEntry("Printers detected: " + printersColl.Count.ToString() + ".");
 
                 int totalPrintJobs = PrintSpooler.GetPrintJobsCount();
-                // Progress is spread per job across all printers: with 3 jobs each step adds 33;
-                // with 0 jobs no step is posted.
-                int progressBarPercentageIncrementPerJobID = (totalPrintJobs > 0 ? (100 / totalPrintJobs) : 100);
-                int runningPercentage = 0;
+                // Progress is spread per job across all printers: with 3 jobs each step adds a
+                // third, and with 200 jobs half a percent; with 0 jobs no step is posted.
+                double progressBarPercentageIncrementPerJobID = (totalPrintJobs > 0 ? (100.0 / totalPrintJobs) : 100);
+                double runningPercentage = 0;
 
                 // The job total is captured before this loop, so jobs added or finished meanwhile
                 // make the progress sum differ from 100.
@@ -53,7 +53,7 @@ namespace BelnoBex.Model
                     {
                         PrintSpooler.CancelPrintJob(printerName, printJobId);
                         runningPercentage = runningPercentage + progressBarPercentageIncrementPerJobID;
-                        sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Mitigating, null, runningPercentage, 0);
+                        sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Mitigating, null, (int)runningPercentage, 0);
                     }
                 }
                 sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
@@ -93,10 +93,16 @@ namespace BelnoBex.Model
         private static StringCollection GetPrintersCollection()
         {
             StringCollection printersCollection = new StringCollection();
-            ManagementObjectSearcher printers = new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
-            foreach (ManagementObject printer in printers.Get())
+            using (ManagementObjectSearcher printers = new ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
+            using (ManagementObjectCollection printersList = printers.Get())
             {
-                printersCollection.Add(printer.Properties["Name"].Value.ToString());
+                foreach (ManagementObject printer in printersList)
+                {
+                    using (printer)
+                    {
+                        printersCollection.Add(printer.Properties["Name"].Value.ToString());
+                    }
+                }
             }
             return printersCollection;
         }
@@ -128,22 +134,27 @@ namespace BelnoBex.Model
         public static List<int> GetPrintJobIdsCollection(string printerName)
         {
             List<int> printJobIdnumsCollection = new List<int>();
-            ManagementObjectSearcher printjobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob");
-            foreach (ManagementObject printjob in printjobs.Get())
+            using (ManagementObjectSearcher printjobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob"))
+            using (ManagementObjectCollection printjobsList = printjobs.Get())
             {
-                string namee = printjob.Properties["Name"].Value.ToString();
-                char[] splitter = { System.Convert.ToChar(",") };
-                string theprintername = namee.Split(splitter)[0];
-                // The second comma-separated part is the job id; a printer name containing a comma
-                // would shift the parts.
-                string theprintjobidnum = namee.Split(splitter)[1];
-                string thedocument = printjob.Properties["Document"].Value.ToString();
-
-                if (string.Compare(theprintername, printerName, true) == 0)
+                foreach (ManagementObject printjob in printjobsList)
                 {
-                    printJobIdnumsCollection.Add(System.Convert.ToInt32(theprintjobidnum));
-                }
+                    using (printjob)
+                    {
+                        string namee = printjob.Properties["Name"].Value.ToString();
+                        char[] splitter = { System.Convert.ToChar(",") };
+                        string theprintername = namee.Split(splitter)[0];
+                        // The second comma-separated part is the job id; a printer name containing a
+                        // comma would shift the parts.
+                        string theprintjobidnum = namee.Split(splitter)[1];
+                        string thedocument = printjob.Properties["Document"].Value.ToString();
 
+                        if (string.Compare(theprintername, printerName, true) == 0)
+                        {
+                            printJobIdnumsCollection.Add(System.Convert.ToInt32(theprintjobidnum));
+                        }
+                    }
+                }
             }
             return printJobIdnumsCollection;
         }
@@ -151,8 +162,11 @@ namespace BelnoBex.Model
 
         public static int GetPrintJobsCount()
         {
-            ManagementObjectSearcher printjobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob");
-            return printjobs.Get().Count;
+            using (ManagementObjectSearcher printjobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob"))
+            using (ManagementObjectCollection printjobsList = printjobs.Get())
+            {
+                return printjobsList.Count;
+            }
         }
 
         /// <summary>
@@ -187,29 +201,35 @@ namespace BelnoBex.Model
         public static bool CancelPrintJob(string printerName, int printJobID)
         {
             bool blnSuccess = false;
-            ManagementObjectSearcher printjobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob");
-            foreach (ManagementObject printjob in printjobs.Get())
+            using (ManagementObjectSearcher printjobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob"))
+            using (ManagementObjectCollection printjobsList = printjobs.Get())
             {
-                string namee = printjob.Properties["Name"].Value.ToString();
-                char[] splitter = { System.Convert.ToChar(",") };
-                string theprintername = namee.Split(splitter)[0];
-                int theprintjobidnum = System.Convert.ToInt32(namee.Split(splitter)[1]);
-                string thedocument = printjob.Properties["Document"].Value.ToString();
-                string statusMask = printjob.Properties["StatusMask"].Value.ToString();
-                if ((string.Compare(theprintername, printerName, true) == 0) && (theprintjobidnum == printJobID))
+                foreach (ManagementObject printjob in printjobsList)
                 {
-                    if (!string.IsNullOrEmpty(statusMask))
+                    using (printjob)
                     {
-                        // A value cannot equal all three numbers at once, so this condition always
-                        // holds and every matched job with a non-empty mask is deleted.
-                        if ((int.Parse(statusMask) != 1024) || (int.Parse(statusMask) != 32) || (int.Parse(statusMask) != 64))
+                        string namee = printjob.Properties["Name"].Value.ToString();
+                        char[] splitter = { System.Convert.ToChar(",") };
+                        string theprintername = namee.Split(splitter)[0];
+                        int theprintjobidnum = System.Convert.ToInt32(namee.Split(splitter)[1]);
+                        string thedocument = printjob.Properties["Document"].Value.ToString();
+                        string statusMask = printjob.Properties["StatusMask"].Value.ToString();
+                        if ((string.Compare(theprintername, printerName, true) == 0) && (theprintjobidnum == printJobID))
                         {
-                            printjob.Delete();
+                            if (!string.IsNullOrEmpty(statusMask))
+                            {
+                                // A value cannot equal all three numbers at once, so this condition
+                                // always holds and every matched job with a non-empty mask is deleted.
+                                if ((int.Parse(statusMask) != 1024) || (int.Parse(statusMask) != 32) || (int.Parse(statusMask) != 64))
+                                {
+                                    printjob.Delete();
+                                }
+                            }
+                            CommonUtils.ReportingAgent.AddTracking(0, DataReporting.InternalReportAttribute.p3, statusMask);
+                            blnSuccess = true;
+                            break;
                         }
                     }
-                    CommonUtils.ReportingAgent.AddTracking(0, DataReporting.InternalReportAttribute.p3, statusMask);
-                    blnSuccess = true;
-                    break;
                 }
             }
             return blnSuccess;

@@ -43,8 +43,8 @@ namespace BelnoBex.Model
                 // the final post sets 100; with 0 queues no step is posted.
                 var progressBarPercentageIncrementPerPrinter = (printerCount > 0 ? (100 / printerCount) : 100);
                 var runningPercentage = 0;
-                // Starts as NoProblemFound and can only move to Repaired; once Repaired it stays
-                // Repaired for the rest of the run.
+                // Starts as NoProblemFound and can move to Repaired or Fail, and from Repaired to
+                // Fail; it never moves back for the rest of the run.
                 var StatusResult = StateData_ResultId.NoProblemFound;
                 DebugLog.LogDebugMessage("============================================================ PSDR CLEAN UP START ============================================================ ", DebugLog.IndentType.None);
 
@@ -62,13 +62,19 @@ namespace BelnoBex.Model
                     sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Mitigating, null, runningPercentage, 0);
                     foreach (PsdrTestResponse tr in responseItemsList)
                     {
-                        // Any response that is null or not NoProblem marks the whole run Repaired,
-                        // including diagnose results other than FoundProblem.
-                        if (tr != null && tr.DiagnoseInfo.Result == DiagnoseResult.NoProblem && StatusResult == StateData_ResultId.NoProblemFound)
+                        // A fix that failed marks the whole run Fail and logs its error. Otherwise any
+                        // response that is null or not NoProblem marks the run Repaired, including
+                        // diagnose results other than FoundProblem.
+                        if (tr != null && tr.FixInfo.Result == FixResult.NotFixed)
+                        {
+                            StatusResult = StateData_ResultId.Fail;
+                            HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, tr.DiagnoseInfo.Message + " " + tr.FixInfo.Message, PrintSpoolerPSDR.ParseResponse(tr), HPPTUXMLLogging.LogXMLInternalCode.A0);
+                        }
+                        else if (tr != null && tr.DiagnoseInfo.Result == DiagnoseResult.NoProblem && StatusResult == StateData_ResultId.NoProblemFound)
                         {
                             StatusResult = StateData_ResultId.NoProblemFound;
                         }
-                        else
+                        else if (StatusResult != StateData_ResultId.Fail)
                         {
                             StatusResult = StateData_ResultId.Repaired;
                         }
@@ -78,10 +84,9 @@ namespace BelnoBex.Model
                     count = count + 1;
                 }
                 DebugLog.LogDebugMessage("============================================================ PSDR CLEAN UP END ============================================================ ", DebugLog.IndentType.None);
-                // Completion and a Pass result are posted even when individual queue tests
-                // reported problems; Fail is only posted from the exception path.
+                // A Pass result is posted unless a queue test failed to fix what it found.
                 sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
-                sdHandler?.PostCondensedActionResults(0, StateData_StatusResult.Pass, null, 98);
+                sdHandler?.PostCondensedActionResults(0, StatusResult == StateData_ResultId.Fail ? StateData_StatusResult.Fail : StateData_StatusResult.Pass, null, 98);
                 sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), obj.HCSettings.getResourceTranslation("TaskName1"), StatusResult);
                 sdHandler?.PostVerboseActionResults(0, 98);
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<");
@@ -241,8 +246,11 @@ namespace BelnoBex.Model
         /// </summary>
         public static int GetPrintJobsCount()
         {
-            ManagementObjectSearcher printjobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob");
-            return printjobs.Get().Count;
+            using (ManagementObjectSearcher printjobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob"))
+            using (ManagementObjectCollection printjobsCollection = printjobs.Get())
+            {
+                return printjobsCollection.Count;
+            }
         }
     }
 
