@@ -53,25 +53,25 @@ namespace BelnoBex.Utils
         public static bool ParseCommandLine(string[] args)
         {
             char[] _splitArgs = new char[] { '&' };
-            char[] _trimChars = new char[] { '=' };
+            char[] _splitValue = new char[] { '=' };
 
             string cmdLine = string.Empty;
             string input = string.Empty;
-            bool resultReceived = false;
+            bool argsValid = false;
 
 
             if (DebugLog.IsDebug)
                 DebugLog.LogDebugMessage("args.length=" + args.Length.ToString() + "\r\nargs: " + string.Join(" ", args));
 
             // an empty argument makes the command line invalid
-            resultReceived = true;
+            argsValid = true;
             for (int currentIndex = 0; currentIndex < args.Length; currentIndex++)
             {
                 if (string.IsNullOrEmpty(args[currentIndex]))
-                    resultReceived = false;
+                    argsValid = false;
 
             }
-            if (resultReceived == true)
+            if (argsValid)
             {
 
                 // Skips element 0 (the executable) only when more arguments follow; with a single
@@ -137,7 +137,7 @@ namespace BelnoBex.Utils
                     {
                         // Splits on the first '=' only, so values may contain '='; a bare name
                         // yields an empty value.
-                        string[] parseArg = assignParam.Split(_trimChars, 2);
+                        string[] parseArg = assignParam.Split(_splitValue, 2);
                         int count = parseArg.Length;
 
                         //Save the first Substring as the "value" variable
@@ -237,7 +237,7 @@ namespace BelnoBex.Utils
                         // Starts at 1 to skip the executable; a later /p overrides an earlier one.
                         for (int index = 1; index < cmdLineList.Count; index++)
                         {
-                            bool lpValid = true;
+                            bool noValidValue = true;
                             switch (cmdLineList[index].ToLower())
                             {
                                 case "/p":
@@ -249,12 +249,10 @@ namespace BelnoBex.Utils
                                         if (Int32.TryParse(newLaunchPoint, out validCheck))
                                         {
                                             LaunchPoint = newLaunchPoint;
-                                            // lpValid is set false when the value is valid; here
-                                            // it only suppresses the warning log below.
-                                            lpValid = false;
+                                            noValidValue = false;
                                         }
                                     }
-                                    if (lpValid && DebugLog.IsDebug)
+                                    if (noValidValue && DebugLog.IsDebug)
                                         DebugLog.LogDebugMessage("Missed or invalid LaunchPoint (/p) value. Using 0 as default.");
                                     break;
                                 case "/serialnumber":
@@ -267,10 +265,10 @@ namespace BelnoBex.Utils
                                         if (!cmdLineList[index + 1].StartsWith("/"))
                                         {
                                             PrinterSerialNumber = cmdLineList[index + 1];
-                                            lpValid = false;
+                                            noValidValue = false;
                                         }
                                     }
-                                    if (lpValid && DebugLog.IsDebug)
+                                    if (noValidValue && DebugLog.IsDebug)
                                         DebugLog.LogDebugMessage("Missed or invalid SerialNumber value. Parameter is ignored.");
                                     break;
                                 default:
