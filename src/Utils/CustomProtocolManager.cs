@@ -79,7 +79,7 @@ namespace BelnoBex.Utils
                         DebugLog.LogDebugMessage(CustomProtocol.DebugLog);
                     registered = true;
                     // Runs after the URL protocol is registered; a failure here is only logged.
-                    RegisterStateDataSuppport();
+                    RegisterStateDataSupport();
                     RegisterPSDRPresent();
                 }
             }
@@ -107,7 +107,7 @@ namespace BelnoBex.Utils
                     if (DebugLog.IsDebug)
                         DebugLog.LogDebugMessage(CustomProtocol.DebugLog);
                     unregistered = true;
-                    UnregisterStateDataSuppport();
+                    UnregisterStateDataSupport();
                     UnregisterPSDRPresent();
                 }
             }
@@ -124,7 +124,7 @@ namespace BelnoBex.Utils
         /// This enables the current program as a StateData supporting
         /// program and registers it with the Support Manager controller app.
         /// </summary>
-        private void RegisterStateDataSuppport()
+        private void RegisterStateDataSupport()
         {
             try
             {
@@ -145,7 +145,7 @@ namespace BelnoBex.Utils
             catch (Exception ex)
             {
                 if (DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("Exception in RegisterStateDataSuppport(): " + ex.Message);
+                    DebugLog.LogDebugMessage("Exception in RegisterStateDataSupport(): " + ex.Message);
             }
         }
 
@@ -153,7 +153,7 @@ namespace BelnoBex.Utils
         /// This removes the current program from being a StateData supporting
         /// program and unregisters it with the Support Manager controller app.
         /// </summary>
-        private void UnregisterStateDataSuppport()
+        private void UnregisterStateDataSupport()
         {
             try
             {
@@ -169,7 +169,7 @@ namespace BelnoBex.Utils
             catch (Exception ex)
             {
                 if (DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("Exception in UnregisterStateDataSuppport(): " + ex.Message);
+                    DebugLog.LogDebugMessage("Exception in UnregisterStateDataSupport(): " + ex.Message);
             }
         }
 
