@@ -91,12 +91,12 @@ namespace BelnoBex.Utils
         /// <returns></returns>
         public static BitmapImage GetBitMapImageFrom(string src)
         {
-            BitmapImage bi3 = new BitmapImage();
+            BitmapImage bitmapImage = new BitmapImage();
 
-            bi3.BeginInit();
-            bi3.UriSource = new Uri(src, UriKind.RelativeOrAbsolute);
-            bi3.EndInit();
-            return bi3;
+            bitmapImage.BeginInit();
+            bitmapImage.UriSource = new Uri(src, UriKind.RelativeOrAbsolute);
+            bitmapImage.EndInit();
+            return bitmapImage;
         }
         /// <summary>
         /// Get a bitmap Image object from a src
@@ -171,18 +171,18 @@ namespace BelnoBex.Utils
 
                 // Only the first argument is examined; "belnobex:launch?url=X" yields "X", and any
                 // other shape yields an empty string.
-                var arguements = args[1].Split(new char[] { ':' }, 2);
+                var schemeParts = args[1].Split(new char[] { ':' }, 2);
 
-                if (arguements[0].Trim().ToUpper() == UrlProtocol.ToUpper() && arguements.Length > 1)
+                if (schemeParts[0].Trim().ToUpper() == UrlProtocol.ToUpper() && schemeParts.Length > 1)
                 {
-                    var arguements2 = arguements[1].Split(new char[] { '?' }, 2);
+                    var launchParts = schemeParts[1].Split(new char[] { '?' }, 2);
 
-                    if (arguements2.Length > 1 && arguements2[0].Trim().ToLower() == "launch")
+                    if (launchParts.Length > 1 && launchParts[0].Trim().ToLower() == "launch")
                     {
-                        var arguements3 = arguements2[1].Split(new char[] { '=' }, 2);
+                        var parameterParts = launchParts[1].Split(new char[] { '=' }, 2);
                         // Everything after "url=" is kept, including any later '&' parameters.
-                        if (arguements3.Length > 1 && arguements3[0].ToLower() == "url")
-                            url = arguements3[1].Trim();
+                        if (parameterParts.Length > 1 && parameterParts[0].ToLower() == "url")
+                            url = parameterParts[1].Trim();
                     }
                 }
             }
@@ -214,7 +214,7 @@ namespace BelnoBex.Utils
         /// <returns></returns>
         internal static T InvokeHPFrameworkCommon<T>(string className, string methodName, object arguments = null, object classObject = null)
         {
-            object result1 = null;
+            object result = null;
             string currentDirectory = null;
 
             try
@@ -231,7 +231,7 @@ namespace BelnoBex.Utils
                     Directory.SetCurrentDirectory(@"..");
                 }
 
-                result1 = DynamicInvoke.Invoke(nameSpace, className, methodName, arguments, classObject);
+                result = DynamicInvoke.Invoke(nameSpace, className, methodName, arguments, classObject);
             }
             catch (Exception ex)
             {
@@ -249,9 +249,9 @@ namespace BelnoBex.Utils
                 }
             }
 
-            // Failures leave result1 null; this is fine for reference or nullable T but throws for
+            // Failures leave result null; this is fine for reference or nullable T but throws for
             // a non-nullable value type.
-            return (T)result1;
+            return (T)result;
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace BelnoBex.Utils
         /// <param name="classObject"></param>
         public static T InvokeHPFrameworkServiceInterface<T>(string methodName, object arguments = null, object classObject = null)
         {
-            object result1 = null;
+            object result = null;
             string currentDirectory = string.Empty;
 
             try
@@ -293,7 +293,7 @@ namespace BelnoBex.Utils
                     Directory.SetCurrentDirectory(@"..");
                 }
 
-                result1 = DynamicInvoke.Invoke(nameSpace, className, methodName, arguments, classObject);
+                result = DynamicInvoke.Invoke(nameSpace, className, methodName, arguments, classObject);
             }
             catch (Exception ex)
             {
@@ -306,7 +306,7 @@ namespace BelnoBex.Utils
                     Directory.SetCurrentDirectory(currentDirectory);
             }
 
-            return (T)result1;
+            return (T)result;
         }
         /// <summary>
         /// getting the current Theme from user settings
@@ -317,11 +317,11 @@ namespace BelnoBex.Utils
             // GetValue returns null when the Themes key is missing, in which case ToString throws;
             // for "C:\\...\\aero.theme" the result is "aero".
             var themeFull = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion\\Themes", "CurrentTheme", string.Empty).ToString();
-            var str2 = themeFull.Split('\\');
-            var str3 = str2.Last().Split('.');
-            var theme = str3.First();
+            var pathParts = themeFull.Split('\\');
+            var fileNameParts = pathParts.Last().Split('.');
+            var theme = fileNameParts.First();
 
-            return theme.ToString();
+            return theme;
         }
 
         /// <summary>
