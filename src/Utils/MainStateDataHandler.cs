@@ -9,7 +9,7 @@ namespace BelnoBex.Utils
 {
     public class StateDataHandler : HP.OCF.StateData.StateDataHandler
     {
-        BelnoBexSettings HPPSSettings = new BelnoBexSettings();
+        BelnoBexSettings Settings = new BelnoBexSettings();
 
         public StateDataHandler(string SessionId,
                        bool EnableStateData,
@@ -68,7 +68,7 @@ namespace BelnoBex.Utils
             // back.
             if (CommandLineParser.IsStateDataEnabled)
             {
-                var waitTime = (int)HPPSSettings.StateDataPostingInterval;
+                var waitTime = (int)Settings.StateDataPostingInterval;
                 // Intervals up to 15 s are used as given (for example 3 gives a 3000 ms sleep);
                 // anything larger drops to a fixed 5 s rather than being capped at 15.
                 if (waitTime <= 15)

@@ -31,7 +31,7 @@ namespace BelnoBex.ViewModel
         /// Common properties
         /// </summary>
         /// <remarks></remarks>
-        public BelnoBexSettings HCSettings = new BelnoBexSettings();
+        public BelnoBexSettings Settings = new BelnoBexSettings();
          /// <summary>
          /// Static, so the execution counter entries of every reset are written through one shared
          /// writer.
@@ -491,7 +491,7 @@ namespace BelnoBex.ViewModel
             StateDataHelper.StateDataHandlerObject = new StateDataHandler(SessionId: CommandLineParser.SessionId, EnableStateData: CommandLineParser.IsStateDataEnabled, VerboseMode: CommandLineParser.IsVerboseMode, Source: CommandLineParser.Source, CountryCode: country, LanguageCode: language, Version: CommonUtils.AppVersion, Context: CommandLineParser.Context);
             // In silent mode with a non-blank session id, the user must accept the agreement
             // dialog. Declining records Cancel and exits before any reset.
-            if (CommandLineParser.IsSilentMode && (!string.IsNullOrEmpty(CommandLineParser.SessionId) && !string.IsNullOrWhiteSpace(CommandLineParser.SessionId)) && !StateDataHelper.StateDataHandlerObject.ShowAgreementDialog(HCSettings.getResourceTranslation("PTU_Title")))
+            if (CommandLineParser.IsSilentMode && (!string.IsNullOrEmpty(CommandLineParser.SessionId) && !string.IsNullOrWhiteSpace(CommandLineParser.SessionId)) && !StateDataHelper.StateDataHandlerObject.ShowAgreementDialog(Settings.getResourceTranslation("PTU_Title")))
             {
                 RegisterLastRun(HP.OCF.StateData.StateData_StatusResult.Cancel);
                 if (DebugLog.IsDebug)
@@ -501,7 +501,7 @@ namespace BelnoBex.ViewModel
                 }
                 System.Environment.Exit(0);
             }
-            StateDataHelper.StateDataHandlerObject.AddAction(0, HCSettings.getResourceTranslation("TaskName1"), HP.OCF.StateData.StateData_ActionType.other, null);
+            StateDataHelper.StateDataHandlerObject.AddAction(0, Settings.getResourceTranslation("TaskName1"), HP.OCF.StateData.StateData_ActionType.other, null);
             StateDataHelper.StateDataHandlerObject.PostInitialStateData();
             bool hadJobs = false;
             if (PrintSpoolerPSDR.GetPrintJobsCount() > 0)
@@ -548,7 +548,7 @@ namespace BelnoBex.ViewModel
             if (CommandLineParser.IsStateDataEnabled)
             {
                 StateDataHelper.StateDataHandlerObject?.PostCustomMessages((int)HP.OCF.StateData.StateData_ErrorValue.GENERAL_SUCCESS_RESULT);
-                StateDataHelper.StateDataHandlerObject?.PostOverallStatusResult(resultId, HCSettings.getResourceTranslation("Completed"), 100);
+                StateDataHelper.StateDataHandlerObject?.PostOverallStatusResult(resultId, Settings.getResourceTranslation("Completed"), 100);
             }            
 
             // indicating close application if session id is available
