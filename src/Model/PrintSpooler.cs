@@ -25,9 +25,9 @@ namespace BelnoBex.Model
         /// <summary>
         /// Resets the print spooler.
         /// </summary>
-        /// <param name="obj">The object.</param>
+        /// <param name="mainWindowVM">The main window's view model.</param>
         /// <param name="sdHandler">The sd handler.</param>
-        public static void ResetPrintSpooler(ViewModel.MainWindowVM obj, BelnoBex.Utils.StateDataHandler sdHandler)
+        public static void ResetPrintSpooler(ViewModel.MainWindowVM mainWindowVM, BelnoBex.Utils.StateDataHandler sdHandler)
         {
             try
             {
@@ -69,7 +69,7 @@ namespace BelnoBex.Model
                 {
                     StatusResult = StateData_ResultId.Repaired;
                 }
-                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), obj.Settings.getResourceTranslation("TaskName1"), StatusResult);
+                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StatusResult);
                 sdHandler?.PostVerboseActionResults(0, 98);
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<");
             }
@@ -85,7 +85,7 @@ namespace BelnoBex.Model
                 CommonUtils.ReportingAgent.AddTracking(-1, DataReporting.InternalReportAttribute.p1, "");
                 sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
                 sdHandler?.PostCondensedActionResults(0, StateData_StatusResult.Fail, null, 98);
-                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), obj.Settings.getResourceTranslation("TaskName1"), StateData_ResultId.Fail);
+                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StateData_ResultId.Fail);
                 sdHandler?.PostVerboseActionResults(0, 98);
             }
         }

@@ -26,7 +26,7 @@ namespace BelnoBex.Model
     {
         private static LogWriter LogWrite = new LogWriter();
 
-        public static void ResetPrintSpooler(ViewModel.MainWindowVM obj, BelnoBex.Utils.StateDataHandler sdHandler)
+        public static void ResetPrintSpooler(ViewModel.MainWindowVM mainWindowVM, BelnoBex.Utils.StateDataHandler sdHandler)
         {
             try
             {
@@ -87,7 +87,7 @@ namespace BelnoBex.Model
                 // A Pass result is posted unless a queue test failed to fix what it found.
                 sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
                 sdHandler?.PostCondensedActionResults(0, StatusResult == StateData_ResultId.Fail ? StateData_StatusResult.Fail : StateData_StatusResult.Pass, null, 98);
-                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), obj.Settings.getResourceTranslation("TaskName1"), StatusResult);
+                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StatusResult);
                 sdHandler?.PostVerboseActionResults(0, 98);
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<");
             }
@@ -104,7 +104,7 @@ namespace BelnoBex.Model
                 CommonUtils.ReportingAgent.AddTracking(-1, DataReporting.InternalReportAttribute.p1, "");
                 sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
                 sdHandler?.PostCondensedActionResults(0, StateData_StatusResult.Fail, null, 98);
-                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), obj.Settings.getResourceTranslation("TaskName1"), StateData_ResultId.Fail);
+                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StateData_ResultId.Fail);
                 sdHandler?.PostVerboseActionResults(0, 98);
             }
         }
