@@ -79,9 +79,9 @@ namespace BelnoBex.Model
                 {
                     DebugLog.LogDebugMessage("exception in PrintSpooler ResetPrintSpooler(): " + Environment.NewLine + ex.ToString(), DebugLog.IndentType.None);
                 }
-                LogWrite.AddEntry("FATAL ERROR-" + ex.GetType().ToString() + "-Class: BelnoBex.Model.PrintSpooler: " + ex.Message.ToString());
+                LogWrite.AddEntry("FATAL ERROR-" + ex.GetType().ToString() + "-Class: BelnoBex.Model.PrintSpooler: " + ex.Message);
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<<<");
-                HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, ex.Message.ToString(), ex.Message.ToString(), HPPTUXMLLogging.LogXMLInternalCode.A0);
+                HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, ex.Message, ex.Message, HPPTUXMLLogging.LogXMLInternalCode.A0);
                 CommonUtils.ReportingAgent.AddTracking(-1, DataReporting.InternalReportAttribute.p1, "");
                 sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
                 sdHandler?.PostCondensedActionResults(0, StateData_StatusResult.Fail, null, 98);
@@ -117,14 +117,14 @@ namespace BelnoBex.Model
             ManagementObjectSearcher printjobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob");
             foreach (ManagementObject printjob in printjobs.Get())
             {
-                string namee = printjob.Properties["Name"].Value.ToString();
-                char[] splitter = { System.Convert.ToChar(",") };
-                string theprintername = namee.Split(splitter)[0];
+                string jobName = printjob.Properties["Name"].Value.ToString();
+                char[] splitter = { ',' };
+                string theprintername = jobName.Split(splitter)[0];
                 string thedocument = printjob.Properties["Document"].Value.ToString();
 
                 if (string.Compare(theprintername, printerName, true) == 0)
                 {
-                    printJobsCollection.Add(thedocument.ToString());
+                    printJobsCollection.Add(thedocument);
                 }
 
             }
@@ -141,12 +141,12 @@ namespace BelnoBex.Model
                 {
                     using (printjob)
                     {
-                        string namee = printjob.Properties["Name"].Value.ToString();
-                        char[] splitter = { System.Convert.ToChar(",") };
-                        string theprintername = namee.Split(splitter)[0];
+                        string jobName = printjob.Properties["Name"].Value.ToString();
+                        char[] splitter = { ',' };
+                        string theprintername = jobName.Split(splitter)[0];
                         // The second comma-separated part is the job id; a printer name containing a
                         // comma would shift the parts.
-                        string theprintjobidnum = namee.Split(splitter)[1];
+                        string theprintjobidnum = jobName.Split(splitter)[1];
                         string thedocument = printjob.Properties["Document"].Value.ToString();
 
                         if (string.Compare(theprintername, printerName, true) == 0)
@@ -178,10 +178,10 @@ namespace BelnoBex.Model
             ManagementObjectSearcher printjobs = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob");
             foreach (ManagementObject printjob in printjobs.Get())
             {
-                string namee = printjob.Properties["Name"].Value.ToString();
-                char[] splitter = { System.Convert.ToChar(",") };
-                string theprintername = namee.Split(splitter)[0];
-                int theprintjobidnum = System.Convert.ToInt32(namee.Split(splitter)[1]);
+                string jobName = printjob.Properties["Name"].Value.ToString();
+                char[] splitter = { ',' };
+                string theprintername = jobName.Split(splitter)[0];
+                int theprintjobidnum = System.Convert.ToInt32(jobName.Split(splitter)[1]);
                 string thedocument = printjob.Properties["Document"].Value.ToString();
 
                 if ((string.Compare(theprintername, printerName, true) == 0) && (theprintjobidnum == printJobID))
@@ -208,10 +208,10 @@ namespace BelnoBex.Model
                 {
                     using (printjob)
                     {
-                        string namee = printjob.Properties["Name"].Value.ToString();
-                        char[] splitter = { System.Convert.ToChar(",") };
-                        string theprintername = namee.Split(splitter)[0];
-                        int theprintjobidnum = System.Convert.ToInt32(namee.Split(splitter)[1]);
+                        string jobName = printjob.Properties["Name"].Value.ToString();
+                        char[] splitter = { ',' };
+                        string theprintername = jobName.Split(splitter)[0];
+                        int theprintjobidnum = System.Convert.ToInt32(jobName.Split(splitter)[1]);
                         string thedocument = printjob.Properties["Document"].Value.ToString();
                         string statusMask = printjob.Properties["StatusMask"].Value.ToString();
                         if ((string.Compare(theprintername, printerName, true) == 0) && (theprintjobidnum == printJobID))
