@@ -97,9 +97,9 @@ namespace BelnoBex.Model
                 {
                     DebugLog.LogDebugMessage("exception in PrintSpooler ResetPrintSpooler(): " + Environment.NewLine + ex.ToString(), DebugLog.IndentType.None);
                 }
-                LogWrite.AddEntry("FATAL ERROR-" + ex.GetType().ToString() + "-Class: BelnoBex.Model.PrintSpooler: " + ex.Message.ToString());
+                LogWrite.AddEntry("FATAL ERROR-" + ex.GetType().ToString() + "-Class: BelnoBex.Model.PrintSpooler: " + ex.Message);
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<<<");
-                HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, ex.Message.ToString(), ex.Message.ToString(), HPPTUXMLLogging.LogXMLInternalCode.A0);
+                HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, ex.Message, ex.Message, HPPTUXMLLogging.LogXMLInternalCode.A0);
                 // A -1 tracking entry marks the failed run for reporting.
                 CommonUtils.ReportingAgent.AddTracking(-1, DataReporting.InternalReportAttribute.p1, "");
                 sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
@@ -122,16 +122,14 @@ namespace BelnoBex.Model
                 PrintQueueName = printQueueName,
             };
             PrintScanDoctor psdr = new PrintScanDoctor();
-            var responseList = new List<PsdrTestResponse>();
-            responseList = psdr.RunMultipleTests(request);
+            var responseList = psdr.RunMultipleTests(request);
             
             DebugLog.LogDebugMessage("--- Item responseList count: " + responseList.Count.ToString() + " ", DebugLog.IndentType.None);
-            var zeroCount = 0;
-            string singleResponseString = "";
+            var responseIndex = 0;
             foreach (var singleResponse in responseList)
             {
-                singleResponseString = PrintSpoolerPSDR.ParseResponse(singleResponse);
-                DebugLog.LogDebugMessage("---------------------------Begin Response Item " + zeroCount.ToString() + "-----------------------------------", DebugLog.IndentType.None);
+                string singleResponseString = PrintSpoolerPSDR.ParseResponse(singleResponse);
+                DebugLog.LogDebugMessage("---------------------------Begin Response Item " + responseIndex.ToString() + "-----------------------------------", DebugLog.IndentType.None);
                 DebugLog.LogDebugMessage("--- Single Response Item: " + singleResponseString + " ", DebugLog.IndentType.None);
                 // FixInfo is dereferenced here before the null check below, so a null item throws
                 // at this line.
@@ -151,8 +149,8 @@ namespace BelnoBex.Model
                     }
                     DebugLog.LogDebugMessage("-----END Execution detail for printQueueName : " + printQueueName + "------- \n", DebugLog.IndentType.None);
                 }
-                DebugLog.LogDebugMessage("---------------------------End Response Item " + zeroCount.ToString() + "----------------------------------- \n", DebugLog.IndentType.None);
-                zeroCount = zeroCount + 1;
+                DebugLog.LogDebugMessage("---------------------------End Response Item " + responseIndex.ToString() + "----------------------------------- \n", DebugLog.IndentType.None);
+                responseIndex = responseIndex + 1;
             }
             return responseList;
         }
@@ -170,8 +168,7 @@ namespace BelnoBex.Model
 
             PrintScanDoctor psdr = new PrintScanDoctor();
             PsdrTestResponse singleResponse = psdr.RunSingleTest(request);
-            var singleResponseString = "";
-            singleResponseString = PrintSpoolerPSDR.ParseResponse(singleResponse);
+            var singleResponseString = PrintSpoolerPSDR.ParseResponse(singleResponse);
             DebugLog.LogDebugMessage("---------------------------BEGIN PrintSpooler Service restart-----------------------------------", DebugLog.IndentType.None);
             DebugLog.LogDebugMessage("--- Single Response Item: " + singleResponseString + " ", DebugLog.IndentType.None);
             // As in CancelPrintJob, a null response throws here before the later null check is
@@ -275,10 +272,10 @@ namespace BelnoBex.Model
                 // Sets the working directory so a relative probing path in the config resolves
                 // against the application folder.
                 Directory.SetCurrentDirectory(CommonUtils.AppPath);
-                string configFilePath = GetmPSDRAssembliesPath();
+                string psdrAssembliesPath = GetPSDRAssembliesPath();
                 foreach (var psdrItem in psdrDllNames)
                 {
-                    Assembly psdrAssembly = Assembly.LoadFrom(Path.Combine(configFilePath, psdrItem));
+                    Assembly psdrAssembly = Assembly.LoadFrom(Path.Combine(psdrAssembliesPath, psdrItem));
                     // Key is the simple name taken before the first comma of FullName, matching
                     // AssemblyName.Name used in the resolver below.
                     string psdrAssemblyName = psdrAssembly.FullName.Substring(0, psdrAssembly.FullName.IndexOf(","));
@@ -311,9 +308,9 @@ namespace BelnoBex.Model
         /// Reads the first probing element under runtime/assemblyBinding in the app config; returns
         /// an empty string if there is no config or no probing element.
         /// </summary>
-        private static string GetmPSDRAssembliesPath()
+        private static string GetPSDRAssembliesPath()
         {
-            string configFilePath = string.Empty;
+            string psdrAssembliesPath = string.Empty;
             try
             {
                 string filePath = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
@@ -322,16 +319,16 @@ namespace BelnoBex.Model
                     XElement xmlDoc = XElement.Load(filePath);
                     if (xmlDoc != null)
                     {
-                        XNamespace aw = "urn:schemas-microsoft-com:asm.v1";
-                        var ele = xmlDoc.Descendants("runtime").Descendants(aw + "assemblyBinding").Descendants(aw + "probing");
+                        XNamespace asmNamespace = "urn:schemas-microsoft-com:asm.v1";
+                        var ele = xmlDoc.Descendants("runtime").Descendants(asmNamespace + "assemblyBinding").Descendants(asmNamespace + "probing");
                         if (ele != null && ele.Count() > 0)
                         {
                             // FirstAttribute is taken without checking its name, so the attribute
                             // order in the config matters.
-                            configFilePath = ele.FirstOrDefault()?.FirstAttribute.Value;
+                            psdrAssembliesPath = ele.FirstOrDefault()?.FirstAttribute.Value;
                             // Ensures exactly one trailing backslash, e.g. "lib\\\\" and "lib"
                             // both become "lib\".
-                            configFilePath = configFilePath.TrimEnd(new[] { '\\' }) + @"\";
+                            psdrAssembliesPath = psdrAssembliesPath.TrimEnd(new[] { '\\' }) + @"\";
                         }
                     }
                 }
@@ -340,11 +337,11 @@ namespace BelnoBex.Model
             {
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage("Exception in GetmPSDRAssembliesPath(): " + ex.Message, DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage("Exception in GetPSDRAssembliesPath(): " + ex.Message, DebugLog.IndentType.None);
                 }
             }
 
-            return configFilePath;
+            return psdrAssembliesPath;
         }
     }
 }
