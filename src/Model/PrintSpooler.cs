@@ -53,11 +53,11 @@ namespace BelnoBex.Model
                     {
                         PrintSpooler.CancelPrintJob(printerName, printJobId);
                         runningPercentage = runningPercentage + progressBarPercentageIncrementPerJobID;
-                        sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Mitigating, null, (int)runningPercentage, 0);
+                        sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Mitigating, null, (int)runningPercentage, 0);
                     }
                 }
-                sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
-                sdHandler?.PostCondensedActionResults(0, StateData_StatusResult.Pass, null, 98);
+                sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Completed, null, 100, 98);
+                sdHandler?.PostCondensedActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_StatusResult.Pass, null, 98);
                 var StatusResult = StateData_ResultId.Repaired;
                 // The result depends only on the job count before clean-up, not on whether the
                 // cancels succeeded.
@@ -69,8 +69,8 @@ namespace BelnoBex.Model
                 {
                     StatusResult = StateData_ResultId.Repaired;
                 }
-                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StatusResult);
-                sdHandler?.PostVerboseActionResults(0, 98);
+                sdHandler?.AddActionResult((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StatusResult);
+                sdHandler?.PostVerboseActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, 98);
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<");
             }
             catch (Exception ex)
@@ -83,10 +83,10 @@ namespace BelnoBex.Model
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<<<");
                 HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, ex.Message, ex.Message, HPPTUXMLLogging.LogXMLInternalCode.A0);
                 CommonUtils.ReportingAgent.AddTracking(-1, DataReporting.InternalReportAttribute.p1, "");
-                sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
-                sdHandler?.PostCondensedActionResults(0, StateData_StatusResult.Fail, null, 98);
-                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StateData_ResultId.Fail);
-                sdHandler?.PostVerboseActionResults(0, 98);
+                sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Completed, null, 100, 98);
+                sdHandler?.PostCondensedActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_StatusResult.Fail, null, 98);
+                sdHandler?.AddActionResult((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StateData_ResultId.Fail);
+                sdHandler?.PostVerboseActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, 98);
             }
         }
 

@@ -59,7 +59,7 @@ namespace BelnoBex.Model
           
                     var responseItemsList = PrintSpoolerPSDR.CancelPrintJob(new List<TestId>() { TestId.QueueHealth, TestId.PrintJobRecoveryService }, printerName);
                     runningPercentage = runningPercentage + progressBarPercentageIncrementPerPrinter;
-                    sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Mitigating, null, runningPercentage, 0);
+                    sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Mitigating, null, runningPercentage, 0);
                     foreach (PsdrTestResponse tr in responseItemsList)
                     {
                         // A fix that failed marks the whole run Fail and logs its error. Otherwise any
@@ -85,10 +85,10 @@ namespace BelnoBex.Model
                 }
                 DebugLog.LogDebugMessage("============================================================ PSDR CLEAN UP END ============================================================ ", DebugLog.IndentType.None);
                 // A Pass result is posted unless a queue test failed to fix what it found.
-                sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
-                sdHandler?.PostCondensedActionResults(0, StatusResult == StateData_ResultId.Fail ? StateData_StatusResult.Fail : StateData_StatusResult.Pass, null, 98);
-                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StatusResult);
-                sdHandler?.PostVerboseActionResults(0, 98);
+                sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Completed, null, 100, 98);
+                sdHandler?.PostCondensedActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StatusResult == StateData_ResultId.Fail ? StateData_StatusResult.Fail : StateData_StatusResult.Pass, null, 98);
+                sdHandler?.AddActionResult((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StatusResult);
+                sdHandler?.PostVerboseActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, 98);
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<");
             }
             catch (Exception ex)
@@ -102,10 +102,10 @@ namespace BelnoBex.Model
                 HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, ex.Message, ex.Message, HPPTUXMLLogging.LogXMLInternalCode.A0);
                 // A -1 tracking entry marks the failed run for reporting.
                 CommonUtils.ReportingAgent.AddTracking(-1, DataReporting.InternalReportAttribute.p1, "");
-                sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Completed, null, 100, 98);
-                sdHandler?.PostCondensedActionResults(0, StateData_StatusResult.Fail, null, 98);
-                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StateData_ResultId.Fail);
-                sdHandler?.PostVerboseActionResults(0, 98);
+                sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Completed, null, 100, 98);
+                sdHandler?.PostCondensedActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_StatusResult.Fail, null, 98);
+                sdHandler?.AddActionResult((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), mainWindowVM.Settings.getResourceTranslation("TaskName1"), StateData_ResultId.Fail);
+                sdHandler?.PostVerboseActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, 98);
             }
         }
 

@@ -501,7 +501,7 @@ namespace BelnoBex.ViewModel
                 }
                 System.Environment.Exit(0);
             }
-            StateDataHelper.StateDataHandlerObject.AddAction(0, Settings.getResourceTranslation("TaskName1"), HP.OCF.StateData.StateData_ActionType.other, null);
+            StateDataHelper.StateDataHandlerObject.AddAction((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, Settings.getResourceTranslation("TaskName1"), HP.OCF.StateData.StateData_ActionType.other, null);
             StateDataHelper.StateDataHandlerObject.PostInitialStateData();
             bool hadJobs = false;
             if (PrintSpoolerPSDR.GetPrintJobsCount() > 0)
