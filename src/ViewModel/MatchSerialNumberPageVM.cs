@@ -21,7 +21,7 @@ namespace BelnoBex.ViewModel
         /// <summary>
         /// The timer is used to delay execution of the specific operations, using its timeout as the delay duration
         /// </summary>
-        DispatcherTimer testTimer = new DispatcherTimer();
+        DispatcherTimer startTimer = new DispatcherTimer();
 
         /// <summary>
         /// The page shown to the user to indicate reset in progress
@@ -35,14 +35,14 @@ namespace BelnoBex.ViewModel
             {
                 // A one millisecond interval makes the first tick arrive on the next dispatcher
                 // pass, after the page has been constructed and shown.
-                testTimer.Interval = new TimeSpan(0, 0, 0, 0, 1);
-                testTimer.Tick += OnTestTimer;
+                startTimer.Interval = new TimeSpan(0, 0, 0, 0, 1);
+                startTimer.Tick += OnStartTimer;
 
                 // The designer check keeps the serial number lookup and spooler reset from running
                 // while the view is opened in a design surface.
                 if (!DesignerProperties.GetIsInDesignMode(new DependencyObject()))
                 {
-                    testTimer.Start();
+                    startTimer.Start();
                 }
             }
             catch (Exception ex)
@@ -53,13 +53,13 @@ namespace BelnoBex.ViewModel
         }
 
 
-        private void OnTestTimer(object sender, EventArgs e)
+        private void OnStartTimer(object sender, EventArgs e)
         {
             try
             {
                 // The timer is stopped on the first tick so the match and the reset that follows
                 // run only once per page instance.
-                testTimer.Stop();
+                startTimer.Stop();
 
                 // The lookup can sleep and wait on network discovery, so it runs on a worker
                 // thread to keep the UI responsive.
@@ -77,7 +77,7 @@ namespace BelnoBex.ViewModel
             catch (Exception ex)
             {
                 if (DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("Exception in OnTestTimer(): " + ex.Message);
+                    DebugLog.LogDebugMessage("Exception in OnStartTimer(): " + ex.Message);
             }
         }
 
